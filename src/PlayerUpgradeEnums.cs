@@ -99,3 +99,30 @@ public enum PlayerUpgradeModifierType
     UpgradeLightningLevel,
     HealthRegenFlat
 }
+
+/// <summary>
+/// The player's basic shot: one bullet, a fan of bullets or a burst in a row. Only one of the
+/// two unlocks can be taken, so Normal means neither card has been picked yet.
+/// </summary>
+public enum BasicAttackMode
+{
+    Normal,
+    Fan,
+    Burst
+}
+
+/// <summary>
+/// The group of upgrades a card belongs to, one per weapon plus the general stats; the modifier
+/// types above fall into these groups.
+/// </summary>
+public enum PlayerUpgradeCategory
+{
+    General,
+    BasicAttack,
+    RocketDash,
+    FrostWave,
+    HeadContact,
+    Bible,
+    AreaProjectile,
+    Lightning
+}
