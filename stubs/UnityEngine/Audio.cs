@@ -28,21 +28,16 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
         public bool loop;
-        public bool playOnAwake = true;
-        public bool mute;
-        public float spatialBlend;
 
         [System.NonSerialized] private bool playing;
         [System.NonSerialized] private float startTime;
-        [System.NonSerialized] private float pausedAt = -1f;
 
         /// <summary>
         /// True from Play until Stop; a clip that does not loop ends after its length in unscaled
         /// time, since sound runs on while the game is paused.
         /// </summary>
-        public bool isPlaying => playing && pausedAt < 0f && (loop || Time.unscaledTime - startTime < clip.length);
+        public bool isPlaying => playing && (loop || Time.unscaledTime - startTime < clip.length);
 
         public void Play()
         {
@@ -52,7 +47,6 @@ namespace UnityEngine
             }
 
             playing = true;
-            pausedAt = -1f;
             startTime = Time.unscaledTime;
             Engine.ReportSound(clip.name, volume);
         }
@@ -60,43 +54,13 @@ namespace UnityEngine
         public void Stop()
         {
             playing = false;
-            pausedAt = -1f;
         }
-
-        public void Pause()
-        {
-            if (playing && pausedAt < 0f)
-            {
-                pausedAt = Time.unscaledTime;
-            }
-        }
-
-        public void UnPause()
-        {
-            if (pausedAt >= 0f)
-            {
-                startTime += Time.unscaledTime - pausedAt;
-                pausedAt = -1f;
-            }
-        }
-
-        public void PlayOneShot(AudioClip oneShotClip) => PlayOneShot(oneShotClip, 1f);
 
         public void PlayOneShot(AudioClip oneShotClip, float volumeScale)
         {
             if (oneShotClip != null)
             {
                 Engine.ReportSound(oneShotClip.name, volume * volumeScale);
-            }
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
-        {
-            if (clip != null)
-            {
-                Engine.ReportSound(clip.name, volume);
             }
         }
     }

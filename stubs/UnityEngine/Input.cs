@@ -17,10 +17,8 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => frameHeld.Contains(key);
         public static bool GetKeyDown(KeyCode key) => frameHeld.Contains(key) && !previous.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !frameHeld.Contains(key) && previous.Contains(key);
         public static bool GetMouseButton(int button) => mouseFrame[button];
         public static bool GetMouseButtonDown(int button) => mouseFrame[button] && !mousePrevious[button];
-        public static bool GetMouseButtonUp(int button) => !mouseFrame[button] && mousePrevious[button];
 
         /// <summary>"Horizontal" from A/D and the side arrows, "Vertical" from S/W and the up/down arrows.</summary>
         public static float GetAxisRaw(string axisName)
@@ -74,17 +72,9 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
-        Escape = 27,
         Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
+        A = 97, D = 100, S = 115, W = 119,
         UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2
+        LeftShift = 304
     }
 }

@@ -37,8 +37,6 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public static implicit operator bool(Object o) => (object)o != null && !o.destroyed;
-
         public override bool Equals(object other) => ReferenceEquals(this, other);
 
         public override int GetHashCode() => instanceId;
@@ -50,14 +48,8 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object
             => (T)Engine.Clone(original, null, false, default, default);
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-            => (T)Engine.Clone(original, parent, false, default, default);
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Engine.Clone(original, null, true, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)Engine.Clone(original, parent, true, position, rotation);
 
         public static T FindAnyObjectByType<T>() where T : Object
         {
@@ -106,16 +98,13 @@ namespace UnityEngine
         }
 
         public Transform transform => tr;
-        public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => !destroyed && activeSelfFlag && (tr.parentT == null || tr.parentT.go.activeInHierarchy);
 
         public void SetActive(bool value) => Engine.SetActive(this, value);
         public bool CompareTag(string value) => tag == value;
         public T AddComponent<T>() where T : Component => (T)Engine.AddComponent(this, typeof(T));
-        public Component AddComponent(Type type) => Engine.AddComponent(this, type);
 
         public T GetComponent<T>()
         {
@@ -219,11 +208,7 @@ namespace UnityEngine
 
         public GameObject gameObject => go;
         public Transform transform => go.tr;
-        public string tag { get => go.tag; set => go.tag = value; }
-
-        public bool CompareTag(string value) => go.CompareTag(value);
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
@@ -246,8 +231,6 @@ namespace UnityEngine
                 Engine.EnabledChanged(this);
             }
         }
-
-        public bool isActiveAndEnabled => enabledFlag && go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -261,8 +244,6 @@ namespace UnityEngine
             if (routine != null)
                 routine.done = true;
         }
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class YieldInstruction

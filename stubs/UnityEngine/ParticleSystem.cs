@@ -8,13 +8,13 @@ namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
 
-    public enum ParticleSystemTriggerEventType { Inside, Outside, Enter, Exit }
+    public enum ParticleSystemTriggerEventType { Inside }
 
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
+    public enum ParticleSystemSimulationSpace { Local, World }
 
-    public enum ParticleSystemShapeType { Sphere, Hemisphere, Cone, Box, Circle = 10, Edge = 12, Rectangle = 18 }
+    public enum ParticleSystemShapeType { Cone = 2, Circle = 10 }
 
-    public enum ParticleSystemShapeMultiModeValue { Random, Loop, PingPong, BurstSpread }
+    public enum ParticleSystemShapeMultiModeValue { Random }
 
     public class ParticleSystemRenderer : Renderer
     {
@@ -32,7 +32,7 @@ namespace UnityEngine
         internal Burst[] bursts = new Burst[0];
         internal Component triggerCollider;
         [NonSerialized] internal List<Particle> particles = new List<Particle>();
-        [NonSerialized] internal bool woke, playing;
+        [NonSerialized] internal bool woke;
         [NonSerialized] private List<int> inside;
 
         public MainModule main => new MainModule(this);
@@ -40,14 +40,12 @@ namespace UnityEngine
         public ShapeModule shape => new ShapeModule(this);
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
         public TriggerModule trigger => new TriggerModule(this);
-        public bool isPlaying => playing;
         public int particleCount => particles.Count;
 
         public void Play(bool withChildren = true)
         {
             foreach (ParticleSystem system in Systems(withChildren))
             {
-                system.playing = true;
                 foreach (Burst burst in system.bursts)
                 {
                     for (int i = 0; i < burst.count.constantMax; i++)
@@ -63,7 +61,6 @@ namespace UnityEngine
         {
             foreach (ParticleSystem system in Systems(withChildren))
             {
-                system.playing = false;
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear)
                     system.particles.Clear();
             }
@@ -106,8 +103,6 @@ namespace UnityEngine
             }
 
             particles.RemoveAll(p => p.remainingLifetime <= 0f);
-            if (particles.Count == 0 && !loop)
-                playing = false;
             if (!(triggerCollider is Collider2D field) || !field.Live)
                 return;
             List<int> found = new List<int>();
@@ -157,7 +152,6 @@ namespace UnityEngine
 
             public float constantMin { get; set; }
             public float constantMax { get; set; }
-            public float constant { get => constantMax; set => constantMin = constantMax = value; }
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
@@ -183,7 +177,6 @@ namespace UnityEngine
 
             public Color colorMin { get; set; }
             public Color colorMax { get; set; }
-            public Color color { get => colorMax; set => colorMin = colorMax = value; }
             public Gradient gradient { get; set; }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
@@ -222,7 +215,6 @@ namespace UnityEngine
 
             public MinMaxCurve rateOverTime { get => s.rateOverTime; set => s.rateOverTime = value; }
             public MinMaxCurve rateOverDistance { get => s.rateOverDistance; set => s.rateOverDistance = value; }
-            public int burstCount => s.bursts.Length;
 
             public void SetBursts(Burst[] bursts) => s.bursts = (Burst[])bursts.Clone();
         }

@@ -30,7 +30,6 @@ namespace UnityEngine
         public bool simulated { get; set; } = true;
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public bool isKinematic => bodyType == RigidbodyType2D.Kinematic;
 
         /// <summary>Reads and writes the transform at once.</summary>
         public Vector2 position
@@ -149,7 +148,6 @@ namespace UnityEngine
         public Collider2D otherCollider { get; internal set; }
         public Rigidbody2D rigidbody => collider.attachedRigidbody;
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
-        public Transform transform => gameObject.transform;
         public int contactCount => 1;
         public ContactPoint2D GetContact(int index) => contact;
     }

@@ -9,35 +9,14 @@ namespace TMPro
     public enum FontStyles
     {
         Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        Underline = 4,
-        LowerCase = 8,
-        UpperCase = 16,
-        SmallCaps = 32,
-        Strikethrough = 64
+        Bold = 1
     }
 
     public enum TextAlignmentOptions
     {
         TopLeft,
-        Top,
-        TopRight,
-        Left,
-        Center,
-        Right,
-        BottomLeft,
-        Bottom,
-        BottomRight,
-        MidlineLeft,
-        Midline,
-        MidlineRight,
-        Justified
+        Center = 4
     }
-
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
-
-    public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace, PreserveWhitespaceNoWrap }
 
     public class TMP_FontAsset : ScriptableObject
     {
@@ -51,22 +30,6 @@ namespace TMPro
         public FontStyles fontStyle = FontStyles.Normal;
         public TextAlignmentOptions alignment = TextAlignmentOptions.TopLeft;
         public bool enableWordWrapping = true;
-        public TextWrappingModes textWrappingMode = TextWrappingModes.Normal;
-        public TextOverflowModes overflowMode = TextOverflowModes.Overflow;
-        public bool enableAutoSizing;
-        public float fontSizeMin = 18f;
-        public float fontSizeMax = 72f;
-        public int maxVisibleCharacters = 99999;
-        public float characterSpacing;
-        public float lineSpacing;
-        public bool richText = true;
-
-        public void SetText(string sourceText) => text = sourceText;
-
-        /// <summary>Would rebuild the text mesh; the stand-in has none.</summary>
-        public void ForceMeshUpdate()
-        {
-        }
     }
 
     public class TextMeshProUGUI : TMP_Text

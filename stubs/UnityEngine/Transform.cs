@@ -21,9 +21,6 @@ namespace UnityEngine
             set => SetParent(value);
         }
 
-        public Transform root => parentT == null ? this : parentT.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public Vector3 position
@@ -44,20 +41,12 @@ namespace UnityEngine
             set => rotation = Quaternion.Euler(value.x, value.y, value.z);
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => ToEuler(localRotation);
-            set => localRotation = Quaternion.Euler(value.x, value.y, value.z);
-        }
-
         /// <summary>Setting it turns the object in the XY plane so that its red axis points along the value.</summary>
         public Vector3 right
         {
             get => RotateVector(rotation, new Vector3(1f, 0f, 0f));
             set => rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(value.y, value.x) * Mathf.Rad2Deg);
         }
-
-        public Vector3 up => RotateVector(rotation, new Vector3(0f, 1f, 0f));
 
         public Vector3 lossyScale
         {
@@ -153,7 +142,6 @@ namespace UnityEngine
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-        public Vector2 anchoredPosition { get; set; }
         public Vector2 offsetMin { get; set; }
         public Vector2 offsetMax { get; set; }
     }
