@@ -11,7 +11,7 @@ using Rarity = PlayerUpgradeRarity;
 
 /// <summary>
 /// The rules the jobs rest on: which cards may appear, how an offer is rolled, what a picked card
-/// changes, the stat floors, the arena's clamps, spawn phases, bullet pierce and criticals.
+/// changes, the stat floors, the arena's clamps, spawn phases, bullet pierce, criticals and hit flashes.
 /// </summary>
 public class RuleTests : GameTest
 {
@@ -480,11 +480,19 @@ public class RuleTests : GameTest
         for (int i = 0; i < 20; i++)
             Assert.True(Roll(10).Item1);
 
+        // Each hit flashes the enemy: white, or the critical colour; then its own colour returns.
         Engine.SetField(gs, "criticalDamageFactor", 2f);
-        Enemy(new Vector3(-6f, -8f, 0f), 20).GetComponent<EnemyHealth>().TakeDamage(15);
+        SpriteRenderer survivor = Enemy(new Vector3(-6f, -8f, 0f), 20).GetComponent<SpriteRenderer>();
+        survivor.color = Color.cyan;
+        survivor.GetComponent<EnemyHealth>().TakeDamage(15);
         Assert.Equal(0, gs.KillCount);
-        Enemy(new Vector3(6f, -8f, 0f), 20).GetComponent<EnemyHealth>().TakeDamage(15, EnemyDamageSource.Bullet);
+        Assert.Equal(Color.white, survivor.color);
+        SpriteRenderer killed = Enemy(new Vector3(6f, -8f, 0f), 20).GetComponent<SpriteRenderer>();
+        killed.GetComponent<EnemyHealth>().TakeDamage(15, EnemyDamageSource.Bullet);
         Assert.Equal(1, gs.KillCount);
+        Assert.Equal(gs.CriticalDamageFlashColor, killed.color);
+        session.Execute("wait 0.2");
+        Assert.Equal(Color.cyan, survivor.color);
     }
 
     // ---- helpers ----
