@@ -83,6 +83,7 @@ public static class GameScene
         Rigidbody2D bodyRb = Body2D(Body, RigidbodyType2D.Dynamic);
         bodyRb.mass = 3f;
         Body.AddComponent<CircleCollider2D>().radius = 0.55f;
+        Engine.SetField(cameraObject.AddComponent<FollowCamera>(), "target", Body.transform);
         Bring bring = Body.AddComponent<Bring>();
         Body.AddComponent<TeloRot>();
         Body.AddComponent<TeloMovement>();
@@ -292,5 +293,22 @@ public static class GameScene
         foreach (object item in items)
             list.Add(item);
         return list;
+    }
+}
+
+/// <summary>
+/// The engine's follow camera of the game scene: no script of the game moves the camera, yet the
+/// spawner places enemies around its view, so the view keeps over the body at its own depth.
+/// </summary>
+public class FollowCamera : MonoBehaviour
+{
+    [SerializeField] private Transform target;
+
+    private void LateUpdate()
+    {
+        if (target != null)
+        {
+            transform.position = new Vector3(target.position.x, target.position.y, transform.position.z);
+        }
     }
 }

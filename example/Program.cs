@@ -93,6 +93,7 @@ public class Session
     public const float FrameTime = 1f / 60f;
     private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
     private GameObject hovered;
+    private Vector3? aimed;
 
     /// <summary>
     /// By default starts from a fresh engine with the game scene loaded (GameScene.Start); pass
@@ -200,6 +201,7 @@ public class Session
     /// </summary>
     public void Aim(Vector3 world)
     {
+        aimed = world;
         Engine.SetMousePosition(Camera.main.WorldToScreenPoint(world));
     }
 
@@ -284,8 +286,17 @@ public class Session
         return text.ToString();
     }
 
-    private static void Frame()
+    /// <summary>
+    /// One frame; the cursor is first put back over the aimed point, since the camera follows the
+    /// body and the point would slide away under a still cursor.
+    /// </summary>
+    private void Frame()
     {
+        if (aimed.HasValue && Camera.main != null)
+        {
+            Engine.SetMousePosition(Camera.main.WorldToScreenPoint(aimed.Value));
+        }
+
         Engine.Step(FrameTime);
     }
 

@@ -236,10 +236,6 @@ public class GameSoundClip
     [Range(0f, 1f)]
     [SerializeField] private float volume = 1f;
 
-    public GameSoundClip()
-    {
-    }
-
     public GameSoundClip(GameSoundId id, AudioClip clip, float volume = 1f)
     {
         this.id = id;

@@ -482,12 +482,15 @@ public class GameSettings : MonoBehaviour
         currentHealth = Mathf.Max(0, currentHealth - damage);
         GrantTemporaryInvulnerability(hitInvulnerabilityDuration);
         GameAudioController.PlaySound(GameSoundId.PlayerHurt);
-        GetBodyFlash().Flash(hurtFlashColor);
-
         if (currentHealth == 0)
         {
+            // No hurt flash on the killing hit: PlayerDeathVfx keeps the sprites' colours of this
+            // moment as their own and fades them out from there.
             Die();
+            yield break;
         }
+
+        GetBodyFlash().Flash(hurtFlashColor);
     }
 
     public void AddMaxHealth(int amount)

@@ -676,6 +676,10 @@ public class PlayerUpgradeSystem : MonoBehaviour
 
         Image background = CreateUIObject("Background", cardObject.transform, Vector3.zero, cardSize).AddComponent<Image>();
         background.color = cardColor;
+        if (definition.CardMaterial != null)
+        {
+            background.material = definition.CardMaterial;
+        }
 
         Button button = cardObject.AddComponent<Button>();
         button.targetGraphic = background;
@@ -683,7 +687,16 @@ public class PlayerUpgradeSystem : MonoBehaviour
         TMP_Text rarityLabel = CreateLabel(RarityNames[(int)definition.Rarity], cardObject.transform, 22f, FontStyles.Bold, new Vector3(0f, 190f, 0f), new Vector2(cardSize.x - 36f, 34f));
         rarityLabel.color = rarityColor;
         CreateLabel(definition.DisplayName, cardObject.transform, 32f, FontStyles.Bold, new Vector3(0f, 130f, 0f), new Vector2(cardSize.x - 36f, 84f));
-        TMP_Text description = CreateLabel(definition.Description, cardObject.transform, 23f, FontStyles.Normal, new Vector3(0f, -60f, 0f), new Vector2(cardSize.x - 44f, 280f));
+        if (definition.Icon != null)
+        {
+            Image icon = CreateUIObject("Icon", cardObject.transform, new Vector3(0f, 40f, 0f), new Vector2(88f, 88f)).AddComponent<Image>();
+            icon.sprite = definition.Icon;
+            icon.raycastTarget = false;
+        }
+
+        // With an icon, the text keeps to the lower part of the card, below it.
+        float descriptionHeight = definition.Icon != null ? 200f : 280f;
+        TMP_Text description = CreateLabel(definition.Description, cardObject.transform, 23f, FontStyles.Normal, new Vector3(0f, -200f + descriptionHeight / 2f, 0f), new Vector2(cardSize.x - 44f, descriptionHeight));
         description.color = new Color(0.84f, 0.86f, 0.88f, 1f);
 
         CardView view = cardObject.AddComponent<CardView>();
@@ -847,7 +860,7 @@ public class PlayerUpgradeSystem : MonoBehaviour
         Card("head_dash_cooldown", "Короткая передышка", "Перезарядка рывка на 10% короче.", Rarity.Uncommon, Category.General, 5, (Mod.HeadDashCooldownMultiplier, 0.9f));
         Card("bind_cooldown", "Крепкая связь", "Сцепка перезаряжается на 15% быстрее.", Rarity.Common, Category.General, 4, (Mod.BindCooldownMultiplier, 0.85f));
         Card("bind_distance", "Длинная шея", "Сцепка достает на 15% дальше.", Rarity.Common, Category.General, 4, (Mod.BindMaxDistanceMultiplier, 1.15f));
-        Card("carry_speed", "Легкая ноша", "С телом на буксире голова летит на 12% быстрее.", Rarity.Common, Category.General, 4, (Mod.CarryMoveSpeedMultiplier, 1.12f));
+        Card("carry_speed", "Легкая ноша", "Тело с головой на шее ходит на 12% быстрее.", Rarity.Common, Category.General, 4, (Mod.CarryMoveSpeedMultiplier, 1.12f));
         Card("body_rotation", "Гибкое тело", "Тело поворачивается на 15% быстрее.", Rarity.Common, Category.General, 4, (Mod.BodyRotationMaxSpeedMultiplier, 1.15f));
         Card("xp_gain", "Жажда знаний", "+15% к получаемому опыту.", Rarity.Uncommon, Category.General, 5, (Mod.XPGainMultiplier, 1.15f));
         Card("crit_chance", "Зоркий глаз", "Шанс крита выше на 25%.", Rarity.Uncommon, Category.General, 5, (Mod.CriticalChanceMultiplier, 1.25f));

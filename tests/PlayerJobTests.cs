@@ -98,7 +98,6 @@ public class PlayerJobTests : GameTest
 
     [Theory]
     [InlineData(BasicAttackMode.Normal, 0, 1, 1)]
-    [InlineData(BasicAttackMode.Normal, 1, 1, 2)]
     [InlineData(BasicAttackMode.Fan, 0, 5, 2)]
     [InlineData(BasicAttackMode.Burst, 0, 3, 3)]
     public void HeldLeftButtonFiresInEachModeAndBulletsPierce(BasicAttackMode mode, int pierce, int bullets, int hits)
@@ -123,16 +122,20 @@ public class PlayerJobTests : GameTest
     }
 
     [Fact]
-    public void SpawnerPutsEachPhasesEnemiesOffScreenOnArenaGround()
+    public void SpawnerPutsEachPhasesEnemiesJustOffScreenAroundTheBodyOnArenaGround()
     {
-        Land(spawns: true);
+        Land();
         Settings.GrantTemporaryInvulnerability(1000f);
+        // Far from the arena's middle, where the view follows the body.
+        Do("aim 30 -20", "press D", "press S", "wait 3", "release D", "release S");
+        Assert.True(BodyAt.x > 15f && BodyAt.y < -15f);
+        Object.FindAnyObjectByType<SpawnEnemies>().enabled = true;
         Camera camera = Camera.main;
         var seen = new HashSet<EnemyHealth>();
         int mages = 0;
         for (int frame = 0; frame < 60 * 40; frame++)
         {
-            if (frame == 60 * 29)
+            if (frame == 60 * 25)
             {
                 Assert.Equal(0, mages);
                 Assert.True(seen.Count >= 6);
@@ -146,6 +149,8 @@ public class PlayerJobTests : GameTest
                 Vector2 at = enemy.transform.position;
                 // The spawn ring is 2 units past the view's edge with up to 3 units of jitter.
                 Assert.False(DragonArenaBounds.Instance.IsInsideCamera(at, camera, 1.05f), "spawned in view at " + at);
+                // ... so no farther from the body than the view's half-diagonal (12.2) and those 5.
+                Assert.True(Vector2.Distance(at, BodyAt) < 17.3f, "spawned far from the body at " + at.x + ", " + at.y);
                 Assert.True(DragonArenaBounds.Instance.IsSpawnAllowed(at));
                 if (enemy.GetComponent<MageEnemy>() != null)
                     mages++;

@@ -120,6 +120,26 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void Offer_CardShowsItsIconAndMaterialOnlyWhenSet()
+    {
+        session.Wait(0.05f);
+        PlayerUpgradeDefinition plain = Card("Plain", Rarity.Common, (Mod.MaxHealthFlat, 5f));
+        PlayerUpgradeDefinition drawn = Card("Drawn", Rarity.Common, (Mod.MaxHealthFlat, 5f));
+        Sprite icon = Sprite.Create(new Texture2D(4, 4), new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f));
+        Material material = new Material(Shader.Find("Sprites/Default"));
+        Engine.SetField(drawn, "icon", icon);
+        Engine.SetField(drawn, "cardMaterial", material);
+        Configure(("upgradePool", new List<PlayerUpgradeDefinition> { plain, drawn }));
+        Upgrades.AddUpgradePoint();
+
+        UnityEngine.UI.Image[] drawnImages = GameObject.Find("Drawn").GetComponentsInChildren<UnityEngine.UI.Image>();
+        Assert.Contains(drawnImages, image => image.sprite == icon);
+        Assert.Contains(drawnImages, image => image.material == material);
+        Assert.DoesNotContain(GameObject.Find("Plain").GetComponentsInChildren<UnityEngine.UI.Image>(),
+            image => image.sprite != null || image.material != null);
+    }
+
+    [Fact]
     public void Offer_RarityFollowsWeightsAndLevelAndRerollBonuses()
     {
         session.Wait(0.05f);

@@ -178,7 +178,11 @@ public class RunJobTests : GameTest
         Assert.Equal(Settings.MaxHealth - 4, Settings.CurrentHealth);
 
         Kill(1, new Vector2(-8f, 5f));
+        SpriteRenderer body = GameScene.Body.GetComponent<SpriteRenderer>();
+        Color own = body.color;
         Die();
+        // The body fades out from its own colour, not from the killing hit's flash.
+        Assert.Equal(new Color(own.r, own.g, own.b, 0f), body.color);
         Assert.False(GameSettings.HasGameplayStarted);
         Assert.Equal(0, Settings.CurrentHealth);
         Assert.Equal(0f, Time.timeScale);

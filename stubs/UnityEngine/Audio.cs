@@ -6,9 +6,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; private set; }
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
 
         /// <summary>A blank clip of the given size; the stand-in keeps no sample data.</summary>
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
@@ -16,9 +13,6 @@ namespace UnityEngine
             return new AudioClip
             {
                 name = name,
-                samples = lengthSamples,
-                channels = channels,
-                frequency = frequency,
                 length = frequency > 0 ? (float)lengthSamples / frequency : 0f
             };
         }

@@ -145,7 +145,6 @@ namespace UnityEngine
 
         /// <summary>The other collider; gameObject is its rigidbody's object, as in the engine.</summary>
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
         public Rigidbody2D rigidbody => collider.attachedRigidbody;
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
         public int contactCount => 1;
@@ -270,7 +269,7 @@ namespace UnityEngine
                 return;
             object argument = trigger
                 ? other
-                : new Collision2D { collider = other, otherCollider = self, contact = new ContactPoint2D { point = other.ClosestPoint(self.Center) } };
+                : new Collision2D { collider = other, contact = new ContactPoint2D { point = other.ClosestPoint(self.Center) } };
             string message = (trigger ? "OnTrigger" : "OnCollision") + phase;
             Engine.SendToObject(self.gameObject, message, argument);
             Rigidbody2D body = self.attachedRigidbody;

@@ -101,7 +101,6 @@ namespace UnityEngine
         private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
 
         public Shader shader;
-        public int renderQueue = -1;
 
         public Material(Shader shader)
         {
@@ -112,7 +111,6 @@ namespace UnityEngine
         public Material(Material source)
         {
             shader = source.shader;
-            renderQueue = source.renderQueue;
             name = source.name;
             floats = new Dictionary<int, float>(source.floats);
             colors = new Dictionary<int, Color>(source.colors);
@@ -144,10 +142,7 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height)
         {
-            format = textureFormat;
         }
-
-        public TextureFormat format { get; } = TextureFormat.RGBA32;
 
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
         public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
@@ -164,7 +159,6 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         /// <summary>In pixels from the rect's lower-left corner, as the engine gives it.</summary>
         public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
         {
@@ -172,8 +166,7 @@ namespace UnityEngine
             {
                 texture = texture,
                 rect = rect,
-                pivot = new Vector2(rect.width * pivot.x, rect.height * pivot.y),
-                pixelsPerUnit = pixelsPerUnit
+                pivot = new Vector2(rect.width * pivot.x, rect.height * pivot.y)
             };
         }
     }
@@ -214,10 +207,8 @@ namespace UnityEngine
     {
         public float time;
         public float value;
-        public float inTangent;
-        public float outTangent;
 
-        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
+        public Keyframe(float time, float value) { this.time = time; this.value = value; }
     }
 
     [Serializable]
