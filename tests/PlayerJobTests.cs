@@ -97,10 +97,10 @@ public class PlayerJobTests : GameTest
     }
 
     [Theory]
-    [InlineData(BasicAttackMode.Normal, 0, 1, 1)]
-    [InlineData(BasicAttackMode.Fan, 0, 5, 2)]
-    [InlineData(BasicAttackMode.Burst, 0, 3, 3)]
-    public void HeldLeftButtonFiresInEachModeAndBulletsPierce(BasicAttackMode mode, int pierce, int bullets, int hits)
+    [InlineData(BasicAttackMode.Normal, 1, 1)]
+    [InlineData(BasicAttackMode.Fan, 5, 2)]
+    [InlineData(BasicAttackMode.Burst, 3, 3)]
+    public void HeldLeftButtonFiresInEachMode(BasicAttackMode mode, int bullets, int hits)
     {
         Land();
         NoCrits();
@@ -108,7 +108,6 @@ public class PlayerJobTests : GameTest
             Stats.UnlockBulletFan();
         if (mode == BasicAttackMode.Burst)
             Stats.UnlockBulletBurst();
-        Stats.AddBulletPierce(pierce);
         Do("tap Space", "wait 0.1");
         Vector2 head = HeadAt;
         Enemy(GameScene.MeleeEnemyPrefab, head.x + 3f, head.y, health: 5f);
