@@ -154,6 +154,10 @@ public class AreaProjectile : MonoBehaviour
             spriteRenderer.enabled = false;
         }
 
+        // The fill and ring are children sized in local units, so the shot's own size is dropped
+        // first; otherwise it would shrink the visual below the damage radius.
+        transform.localScale = Vector3.one;
+
         // Waits for the whole visual before destroying, because the fill and ring are children and
         // would vanish with the parent.
         yield return StartCoroutine(PlayExplosionVisual());
@@ -219,6 +223,12 @@ public class AreaProjectile : MonoBehaviour
             // gone, effect before destruction.
             elapsed += Time.deltaTime;
             yield return null;
+        }
+
+        // The ring's material was made for this blast alone, so it goes with it.
+        if (ring != null)
+        {
+            Destroy(ring.material);
         }
     }
 

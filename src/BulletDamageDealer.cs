@@ -150,8 +150,9 @@ public class BulletDamageDealer : MonoBehaviour
         renderer.sortingOrder = particleSortingOrder;
         particleSystem.Play(true);
         impact.AddComponent<BulletImpactRing>().Play(sourceColor, sourceRadius, sourceDuration, sourceRingWidth, ringSortingOrder);
-        // An extra 0.25 s lets the last particles and the ring finish before the object is
-        // removed.
+        // An extra 0.25 s lets the last particles and the ring finish before the object, and the
+        // particles' own material, are removed.
         Destroy(impact, sourceDuration + 0.25f);
+        Destroy(renderer.material, sourceDuration + 0.25f);
     }
 }

@@ -66,4 +66,15 @@ public class BulletImpactRing : MonoBehaviour
             enabled = false;
         }
     }
+
+    /// <summary>
+    /// Play made the ring's material for this impact alone, so it is released with the object.
+    /// </summary>
+    private void OnDestroy()
+    {
+        if (lineRenderer != null)
+        {
+            Destroy(lineRenderer.material);
+        }
+    }
 }

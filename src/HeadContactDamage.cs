@@ -44,6 +44,24 @@ public class HeadContactDamage : MonoBehaviour
         lastPosition = transform.position;
     }
 
+    /// <summary>
+    /// Deactivating or destroying the head stops its slow timers, so the slowed enemies get their
+    /// speed back here instead.
+    /// </summary>
+    private void OnDisable()
+    {
+        foreach (KeyValuePair<enemyAI, float> original in originalEnemySpeeds)
+        {
+            if (original.Key != null)
+            {
+                original.Key.speed = original.Value;
+            }
+        }
+
+        activeSlowEffects.Clear();
+        originalEnemySpeeds.Clear();
+    }
+
     private void Update()
     {
         PlayerUpgradeStats stats = PlayerUpgradeStats.Instance;

@@ -779,7 +779,11 @@ public class HeadMovement : MonoBehaviour
         }
 
         if (shield != null)
+        {
+            // The ring's material was made for this shield alone, so it goes with it.
+            Destroy(ring.material);
             Destroy(shield);
+        }
     }
 
     private void DrawRing(LineRenderer ring, float radius)

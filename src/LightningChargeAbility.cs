@@ -185,7 +185,8 @@ public class LightningChargeAbility : MonoBehaviour
         lineRenderer.startColor = GetLightningColor();
         lineRenderer.endColor = GetLightningColor();
         lineRenderer.sortingOrder = GetSortingOrder();
-        // A new fallback material is created for every arc when none is configured.
+        // A new fallback material is created for every arc when none is configured, and released
+        // with the arc.
         lineRenderer.material = GetLightningMaterial() != null ? GetLightningMaterial() : new Material(Shader.Find("Sprites/Default"));
         lineRenderer.widthCurve = new AnimationCurve(
             new Keyframe(0f, 0.15f),
@@ -203,6 +204,11 @@ public class LightningChargeAbility : MonoBehaviour
             DrawJaggedLightning(lineRenderer, startPosition, endPosition);
             yield return new WaitForSeconds(flickerInterval);
             elapsed += flickerInterval;
+        }
+
+        if (GetLightningMaterial() == null)
+        {
+            Destroy(lineRenderer.material);
         }
 
         Destroy(lightning);

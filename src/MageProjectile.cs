@@ -197,6 +197,17 @@ public class MageProjectile : MonoBehaviour
         Destroy(gameObject);
     }
 
+    /// <summary>
+    /// EnsureVisual made the trail's material for this shot alone, so it goes with the shot.
+    /// </summary>
+    private void OnDestroy()
+    {
+        if (trail != null)
+        {
+            Destroy(trail.material);
+        }
+    }
+
     private void EnsureVisual(int sortingOrder)
     {
         spriteRenderer = gameObject.AddComponent<SpriteRenderer>();

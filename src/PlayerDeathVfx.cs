@@ -27,6 +27,11 @@ public class PlayerDeathVfx : MonoBehaviour
 
     private Vector3 origin;
     private float originalTimeScale = 1f;
+    /// <summary>
+    /// True while time runs slowed by this effect, so removing the effect early still gives the
+    /// saved speed back.
+    /// </summary>
+    private bool timeSlowed;
     private Transform playerRoot;
     private CanvasGroup flashCanvasGroup;
 
@@ -112,6 +117,7 @@ public class PlayerDeathVfx : MonoBehaviour
         originalTimeScale = Time.timeScale;
         // Min keeps an already slower time scale instead of speeding it up to 0.18.
         Time.timeScale = Mathf.Min(Time.timeScale, 0.18f);
+        timeSlowed = true;
 
         float duration = 1.35f;
         float elapsed = 0f;
@@ -145,17 +151,29 @@ public class PlayerDeathVfx : MonoBehaviour
                 flashCanvasGroup.alpha = screenFlash * 0.78f;
             }
 
-            // Time stays at 0.18 until 35% of the run, then eases back to the saved scale by the
-            // end.
-            Time.timeScale = Mathf.Lerp(0.18f, originalTimeScale, Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((normalized - 0.35f) / 0.65f)));
+            // Time stays at 0.18, or the slower saved scale, until 35% of the run, then eases back
+            // to the saved scale by the end.
+            Time.timeScale = Mathf.Lerp(Mathf.Min(originalTimeScale, 0.18f), originalTimeScale, Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((normalized - 0.35f) / 0.65f)));
             yield return null;
         }
 
         // Sets the exact saved value, since the loop's last step may stop short of it.
         Time.timeScale = originalTimeScale;
+        timeSlowed = false;
         // Delay is in scaled time, after speed has been restored, so the particle bursts have time
         // to finish.
         Destroy(gameObject, 1.3f);
+    }
+
+    /// <summary>
+    /// A scene change right after death removes the effect before its run ends.
+    /// </summary>
+    private void OnDestroy()
+    {
+        if (timeSlowed)
+        {
+            Time.timeScale = originalTimeScale;
+        }
     }
 
     private void AnimatePlayerSprites(float flash, float vanish)

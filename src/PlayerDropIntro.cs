@@ -31,6 +31,7 @@ public class PlayerDropIntro : MonoBehaviour
 
     private readonly List<SpriteRendererState> rendererStates = new List<SpriteRendererState>();
     private Coroutine introRoutine;
+    private SpriteRenderer introShadow;
     private bool hasRendererStateCache;
     private static Sprite shadowSprite;
 
@@ -41,6 +42,11 @@ public class PlayerDropIntro : MonoBehaviour
         if (introRoutine != null)
         {
             StopCoroutine(introRoutine);
+            // The stopped intro can no longer fade its shadow out, so it is removed here.
+            if (introShadow != null)
+            {
+                Destroy(introShadow.gameObject);
+            }
         }
 
         introRoutine = StartCoroutine(PlayRoutine(settings));
@@ -56,6 +62,10 @@ public class PlayerDropIntro : MonoBehaviour
         {
             StopCoroutine(introRoutine);
             introRoutine = null;
+            if (introShadow != null)
+            {
+                Destroy(introShadow.gameObject);
+            }
         }
 
         ResolveReferences();
@@ -72,8 +82,7 @@ public class PlayerDropIntro : MonoBehaviour
     }
 
     /// <summary>
-    /// Exits early when no player root is found, since CacheRendererStates reads playerRoot without
-    /// a null check.
+    /// Exits early when no player root is found, since there is then nothing to hide.
     /// </summary>
     public void PrepareHiddenForLanding(GameSettings settings)
     {
@@ -218,11 +227,12 @@ public class PlayerDropIntro : MonoBehaviour
 
     /// <summary>
     /// Records each renderer's enabled state only once, so a later hide cannot overwrite the cache
-    /// with false. Renderers added under the player after this are not tracked.
+    /// with false. Renderers added under the player after this are not tracked, and without a
+    /// player root there is nothing to record.
     /// </summary>
     private void CacheRendererStates()
     {
-        if (hasRendererStateCache)
+        if (hasRendererStateCache || playerRoot == null)
         {
             return;
         }
@@ -292,6 +302,7 @@ public class PlayerDropIntro : MonoBehaviour
         // Starts fully transparent; the alpha is raised by AnimateShadowIn.
         renderer.color = new Color(0f, 0f, 0f, 0f);
         renderer.sortingOrder = shadowSortingOrder;
+        introShadow = renderer;
         return renderer;
     }
 

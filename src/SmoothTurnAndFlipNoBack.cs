@@ -61,8 +61,9 @@ public class SmoothTurnAndFlipNoBack : MonoBehaviour
             : Mathf.DeltaAngle(180f, targetAngle);
 
         // Past the limit, the facing side flips and the angle is recomputed against the new side
-        // before clamping.
-        if (Mathf.Abs(signedAngle) > settings.HeadMaxTurnAngle)
+        // before clamping. A limit under 90° flips only past straight up or down, where the other
+        // side is nearer; else a cursor between the two sides' limits would flip it every frame.
+        if (Mathf.Abs(signedAngle) > Mathf.Max(settings.HeadMaxTurnAngle, 90f))
         {
             faceRight = !faceRight;
 

@@ -396,6 +396,16 @@ public class SpawnEnemies : MonoBehaviour
         }
 
         Vector2 jitter = UnityEngine.Random.insideUnitCircle * randomRadiusJitter;
+        // Across the chosen edge the jitter only pushes outward, since it can be larger than the
+        // padding and would otherwise bring the spawn back into view.
+        if (side < 2)
+        {
+            jitter.y = Mathf.Abs(jitter.y) * Mathf.Sign(y);
+        }
+        else
+        {
+            jitter.x = Mathf.Abs(jitter.x) * Mathf.Sign(x);
+        }
         Vector3 cameraPosition = camera.transform.position;
         // Keeps the depth of the spawn center instead of the camera's z, so enemies are not
         // spawned on the camera plane.

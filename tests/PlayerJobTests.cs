@@ -33,6 +33,17 @@ public class PlayerJobTests : GameTest
     }
 
     [Fact]
+    public void PlacingThePlayerDuringTheDropIntroLandsItWithoutTheShadow()
+    {
+        Do("wait 0.5");
+        Object.FindAnyObjectByType<PlayerDropIntro>().PlacePlayerAfterLanding(Settings);
+        Do("wait 0.1");
+        Assert.True(GameScene.Body.GetComponent<SpriteRenderer>().enabled);
+        Assert.True(Bring.bind);
+        Assert.Null(GameObject.Find("Player Drop Intro Shadow"));
+    }
+
+    [Fact]
     public void FreeHeadFliesWithWasdAndStopsAtTheArenaEdge()
     {
         Land();
@@ -116,8 +127,12 @@ public class PlayerJobTests : GameTest
 
         Do("click left", "wait 0.15");
         Assert.Equal(bullets, Count("BasicProjectileAttack"));
-        Do("wait 1");
+        // The first impact's ring material goes with the impact.
+        Do("wait 0.15");
+        Material ring = GameObject.Find("Bullet Final Impact").GetComponent<LineRenderer>().material;
+        Do("wait 0.85");
         Assert.Equal(hits, Count("EnemyDamage"));
+        Assert.True(ring == null);
     }
 
     [Fact]

@@ -84,7 +84,17 @@ public class RunJobTests : GameTest
         Enemy(BodyAt + new Vector2(6f, 1.5f));
         EnemyHealth far = Enemy(BodyAt + new Vector2(5f, -5f));
 
-        session.Execute("wait 0.6");
+        // The blast's fill spans its damage radius, however small the shot itself is drawn.
+        GameObject fill = null;
+        for (int step = 0; step < 12 && fill == null; step++)
+        {
+            session.Execute("wait 0.05");
+            fill = GameObject.Find("AOE Explosion Fill");
+        }
+
+        float radius = Stats.GetAreaProjectileRadius(Settings.AreaProjectileExplosionRadius);
+        Assert.InRange(fill.transform.lossyScale.x, radius * 1.9f, radius * 2f);
+        session.Execute("wait 0.3");
         Assert.Equal(1, Count("AreaProjectileLaunch"));
         Assert.Equal(1, Count("AreaProjectileExplosion"));
         Assert.Equal(2, Settings.KillCount);
@@ -190,6 +200,19 @@ public class RunJobTests : GameTest
         Assert.Equal("00:0" + Mathf.FloorToInt(Settings.ElapsedGameTime), Text("Время"));
         Assert.Equal("1", Text("Уровень"));
         Assert.Equal("2", Text("Убито"));
+    }
+
+    [Fact]
+    public void SceneChangeDuringTheDeathEffectGivesTheGameItsSpeedBack()
+    {
+        Land();
+        session.Execute("wait 0.6");
+        Settings.StartCoroutine(Settings.TakeDamage(1000));
+        session.Execute("wait 0.3");
+        Assert.True(Time.timeScale < 1f);
+        SceneManager.LoadScene(GameScene.MenuSceneName);
+        session.Execute("wait 0.1");
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
