@@ -7,12 +7,12 @@ using UnityEngine;
 public class Bring : MonoBehaviour
 {
     public bool bind = false;
-    DistanceJoint2D TH;
-    TeloRot tr;
+    DistanceJoint2D distanceJoint;
+    TeloRot bodyRotation;
     Rigidbody2D rb;
     HeadMovement headMovement;
     SmoothTurnAndFlipNoBack headRotator;
-    GameObject NEck;
+    GameObject neck;
 
     private GameSettings settings;
     private float nextBindTime = 0f;
@@ -20,12 +20,12 @@ public class Bring : MonoBehaviour
     void Start()
     {
         settings = GameSettings.Instance;
-        tr = GetComponent<TeloRot>();
-        TH = GetComponent<DistanceJoint2D>();
+        bodyRotation = GetComponent<TeloRot>();
+        distanceJoint = GetComponent<DistanceJoint2D>();
         rb = GetComponent<Rigidbody2D>();
         headMovement = FindAnyObjectByType<HeadMovement>();
         headRotator = FindAnyObjectByType<SmoothTurnAndFlipNoBack>();
-        NEck = GameObject.Find("NEck");
+        neck = GameObject.Find("NEck");
     }
 
     void Update()
@@ -60,13 +60,13 @@ public class Bring : MonoBehaviour
         GameAudioController.PlaySound(GameSoundId.Bind);
 
         // Блокируем растяжение
-        if (TH != null)
+        if (distanceJoint != null)
         {
             // The joint is disabled while bound, so the distance values set here only take effect
             // once it is re-enabled.
-            TH.enabled = false;
-            TH.distance = settings.BindMinDistance;
-            TH.maxDistanceOnly = false;
+            distanceJoint.enabled = false;
+            distanceJoint.distance = settings.BindMinDistance;
+            distanceJoint.maxDistanceOnly = false;
         }
 
         // Снижаем вращательную инерцию
@@ -75,10 +75,10 @@ public class Bring : MonoBehaviour
             rb.angularVelocity = 0f;
         }
 
-        if (tr != null)
+        if (bodyRotation != null)
         {
-            tr.SmoothTime = settings.BodyRotationBoundSmoothTime; // меньше - резче разворот
-            tr.StartCarryEnterTurn();
+            bodyRotation.SmoothTime = settings.BodyRotationBoundSmoothTime; // меньше - резче разворот
+            bodyRotation.StartCarryEnterTurn();
         }
 
         if (headMovement != null)
@@ -91,11 +91,11 @@ public class Bring : MonoBehaviour
             headRotator.ResetFlipForBind();
         }
 
-        if (NEck != null)
+        if (neck != null)
         {
-            foreach (var c in NEck.GetComponentsInChildren<SpriteRenderer>())
+            foreach (var spriteRenderer in neck.GetComponentsInChildren<SpriteRenderer>())
             {
-                c.enabled = false;
+                spriteRenderer.enabled = false;
             }
         }
     }
@@ -108,11 +108,11 @@ public class Bring : MonoBehaviour
         // unbinding.
         nextBindTime = Time.time + settings.BindCooldown;
 
-        if (TH != null)
+        if (distanceJoint != null)
         {
-            TH.enabled = true;
-            TH.maxDistanceOnly = true;
-            TH.distance = settings.BindMaxDistance;
+            distanceJoint.enabled = true;
+            distanceJoint.maxDistanceOnly = true;
+            distanceJoint.distance = settings.BindMaxDistance;
         }
 
         // Восстанавливаем вращение и убираем накопившийся угловой импульс
@@ -123,10 +123,10 @@ public class Bring : MonoBehaviour
             rb.angularVelocity = 0f;
         }
 
-        if (tr != null)
+        if (bodyRotation != null)
         {
-            tr.StopCarryEnterTurn();
-            tr.SmoothTime = settings.BodyRotationUnboundSmoothTime; // возвращаем более плавный поворот
+            bodyRotation.StopCarryEnterTurn();
+            bodyRotation.SmoothTime = settings.BodyRotationUnboundSmoothTime; // возвращаем более плавный поворот
         }
 
         if (headMovement != null)
@@ -134,18 +134,18 @@ public class Bring : MonoBehaviour
             headMovement.ExitCarryMode();
         }
 
-        if (NEck != null)
+        if (neck != null)
         {
             // Neck segments are snapped onto this body before being shown again, so they don't
             // reappear where they were hidden.
-            foreach (var t in NEck.GetComponentsInChildren<Transform>())
+            foreach (var t in neck.GetComponentsInChildren<Transform>())
             {
                 t.position = transform.position;
             }
 
-            foreach (var c in NEck.GetComponentsInChildren<SpriteRenderer>())
+            foreach (var spriteRenderer in neck.GetComponentsInChildren<SpriteRenderer>())
             {
-                c.enabled = true;
+                spriteRenderer.enabled = true;
             }
         }
     }

@@ -3,13 +3,13 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// Drives the head in three states: free movement, carried on the body (br.bind), and dashing.
+/// Drives the head in three states: free movement, carried on the body (bring.bind), and dashing.
 /// FixedUpdate moves bodies and LateUpdate re-pins the head so it ends each frame at the neck.
 /// </summary>
 public class HeadMovement : MonoBehaviour
 {
     [SerializeField] private GameObject telo;
-    private Bring br;
+    private Bring bring;
     private GameSettings settings;
 
     private Rigidbody2D rb;
@@ -47,7 +47,7 @@ public class HeadMovement : MonoBehaviour
     private void Start()
     {
         settings = GameSettings.Instance;
-        br = FindAnyObjectByType<Bring>();
+        bring = FindAnyObjectByType<Bring>();
         rb = GetComponent<Rigidbody2D>();
         ResolveBodyReferences();
     }
@@ -115,7 +115,7 @@ public class HeadMovement : MonoBehaviour
             return;
         }
 
-        if (br != null && br.bind)
+        if (bring != null && bring.bind)
             UpdateCarryMode();
         else
             MoveHeadFreely();
@@ -130,7 +130,7 @@ public class HeadMovement : MonoBehaviour
 
         // Re-pins after physics and other Update scripts so the head does not lag a frame behind
         // the body.
-        if (br != null && br.bind)
+        if (bring != null && bring.bind)
             PinHeadToBody(GetBodyPosition());
     }
 
@@ -182,8 +182,8 @@ public class HeadMovement : MonoBehaviour
 
     private void ResolveBodyReferences()
     {
-        if (telo == null && br != null)
-            telo = br.gameObject;
+        if (telo == null && bring != null)
+            telo = bring.gameObject;
 
         if (bodyRb == null && telo != null)
             bodyRb = telo.GetComponent<Rigidbody2D>();
@@ -203,7 +203,7 @@ public class HeadMovement : MonoBehaviour
 
         // Footsteps play only while the body is carrying the head and walking. A free-floating or
         // dashing head is silent.
-        bool isMoving = moveDir.sqrMagnitude > 0.01f && !isDashing && br != null && br.bind;
+        bool isMoving = moveDir.sqrMagnitude > 0.01f && !isDashing && bring != null && bring.bind;
         GameAudioController.Instance.SetFootstepsActive(isMoving);
     }
 
@@ -381,8 +381,8 @@ public class HeadMovement : MonoBehaviour
         return !isDashing
             && !isEnteringCarry
             && settings != null
-            && br != null
-            && br.bind
+            && bring != null
+            && bring.bind
             && Time.time >= nextDashTime;
     }
 
@@ -408,8 +408,8 @@ public class HeadMovement : MonoBehaviour
 
         // Unbinds before BeginRocketDash. unBind may call back into ExitCarryMode, which clears
         // the dash state, so the order matters.
-        if (br != null && br.bind)
-            br.unBind();
+        if (bring != null && bring.bind)
+            bring.unBind();
 
         BeginRocketDash(DashMode.HeadShot);
         // Stops the same left click from also firing a shot.
@@ -465,8 +465,8 @@ public class HeadMovement : MonoBehaviour
             bodyRb.velocity = Vector2.zero;
 
         // A body rocket always drops the head off the body when it ends.
-        if (finishedMode == DashMode.BodyRocket && br != null && br.bind)
-            br.unBind();
+        if (finishedMode == DashMode.BodyRocket && bring != null && bring.bind)
+            bring.unBind();
 
         // The shield is granted after SetInvulnerable(false), so the dash's own invulnerability
         // does not cancel it.
