@@ -361,7 +361,7 @@ public class HeadMovement : MonoBehaviour
         if (bodyRb != null)
             return bodyRb.position;
 
-        return telo != null ? (Vector2)telo.transform.position : (Vector2)transform.position;
+        return telo != null ? telo.transform.position : transform.position;
     }
 
     private Vector2 GetNeckRootPosition(Vector2 bodyPosition)

@@ -47,7 +47,7 @@ public class MageProjectile : MonoBehaviour
         }
 
         transform.position += (Vector3)(direction * speed * Time.deltaTime);
-        transform.right = (Vector3)direction;
+        transform.right = direction;
     }
 
     private void OnTriggerEnter2D(Collider2D collision)
@@ -57,8 +57,7 @@ public class MageProjectile : MonoBehaviour
 
     private void OnCollisionEnter2D(Collision2D collision)
     {
-        Collider2D contactCollider = collision.collider;
-        HandleHit(collision.gameObject, contactCollider);
+        HandleHit(collision.gameObject, collision.collider);
     }
 
     private void HandleHit(GameObject target, Collider2D targetCollider)

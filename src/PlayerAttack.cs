@@ -93,7 +93,7 @@ public class PlayerAttack : MonoBehaviour
         mouseWorldPos.z = firePoint.position.z;
         // Z is flattened to the fire point's, so direction is purely 2D; it is not normalized and
         // its length is the cursor distance.
-        Vector2 direction = (Vector2)(mouseWorldPos - firePoint.position);
+        Vector2 direction = mouseWorldPos - firePoint.position;
 
         if (upgradeStats != null && upgradeStats.BasicAttackMode == BasicAttackMode.Fan)
         {

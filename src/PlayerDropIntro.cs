@@ -267,7 +267,7 @@ public class PlayerDropIntro : MonoBehaviour
 
             // Showing restores each renderer's recorded state, so renderers that were disabled
             // stay disabled.
-            state.Renderer.enabled = visible ? state.Enabled : false;
+            state.Renderer.enabled = visible && state.Enabled;
         }
     }
 

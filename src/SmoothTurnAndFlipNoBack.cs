@@ -78,12 +78,10 @@ public class SmoothTurnAndFlipNoBack : MonoBehaviour
             settings.HeadMaxTurnAngle
         );
 
-        float wantedAngle = signedAngle;
-
         // Smooth rotation
         currentAngle = Mathf.SmoothDampAngle(
             currentAngle,
-            wantedAngle,
+            signedAngle,
             ref angleVelocity,
             settings.HeadTurnSmoothTime
         );
