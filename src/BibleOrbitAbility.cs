@@ -80,7 +80,7 @@ public class BibleOrbitAbility : MonoBehaviour
         // Spaces orbs evenly around the circle; three orbs start at 0, 120 and 240 degrees.
         float angleStep = 360f / orbCount;
 
-        // Alterna el sentido en cada activacion para no repetir siempre la misma coreografia.
+        // Alternates the direction on each cast so the orbit does not always repeat the same pattern.
         float direction = clockwiseThisCast ? -1f : 1f;
         clockwiseThisCast = !clockwiseThisCast;
 

@@ -177,12 +177,12 @@ public class DragonArenaBounds : MonoBehaviour
     {
         Vector2 point = position;
         Vector2 best = ClampToRect(point, playerArea);
-        float bestDistance = float.MaxValue;
+        float bestSqrDistance = float.MaxValue;
 
         foreach (Rect area in GetEnemyAreas())
         {
             Vector2 inside = ClampToRect(point, area);
-            ConsiderSpawnCandidate(point, inside, ref best, ref bestDistance);
+            ConsiderSpawnCandidate(point, inside, ref best, ref bestSqrDistance);
 
             foreach (Rect forbidden in forbiddenAreas)
             {
@@ -201,7 +201,7 @@ public class DragonArenaBounds : MonoBehaviour
 
                 foreach (Vector2 exit in exits)
                 {
-                    ConsiderSpawnCandidate(point, ClampToRect(exit, area), ref best, ref bestDistance);
+                    ConsiderSpawnCandidate(point, ClampToRect(exit, area), ref best, ref bestSqrDistance);
                 }
             }
         }
@@ -209,13 +209,13 @@ public class DragonArenaBounds : MonoBehaviour
         return new Vector3(best.x, best.y, position.z);
     }
 
-    private void ConsiderSpawnCandidate(Vector2 point, Vector2 candidate, ref Vector2 best, ref float bestDistance)
+    private void ConsiderSpawnCandidate(Vector2 point, Vector2 candidate, ref Vector2 best, ref float bestSqrDistance)
     {
-        float distance = (candidate - point).sqrMagnitude;
-        if (distance < bestDistance && IsSpawnAllowed(candidate))
+        float sqrDistance = (candidate - point).sqrMagnitude;
+        if (sqrDistance < bestSqrDistance && IsSpawnAllowed(candidate))
         {
             best = candidate;
-            bestDistance = distance;
+            bestSqrDistance = sqrDistance;
         }
     }
 

@@ -479,7 +479,7 @@ public class HeadMovement : MonoBehaviour
         return GetDirectionToCursor(GetBodyPosition());
     }
 
-    private Vector2 GetDirectionToCursor(Vector2 bodyPosition)
+    private Vector2 GetDirectionToCursor(Vector2 origin)
     {
         if (Camera.main == null)
             return Vector2.right;
@@ -487,8 +487,8 @@ public class HeadMovement : MonoBehaviour
         Vector3 mousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
         mousePos.z = 0f;
 
-        Vector2 direction = (Vector2)mousePos - bodyPosition;
-        // When the cursor is on top of the body (within about 0.03 units), the direction falls
+        Vector2 direction = (Vector2)mousePos - origin;
+        // When the cursor is on top of the origin (within about 0.03 units), the direction falls
         // back to right, which avoids normalizing a zero vector.
         if (direction.sqrMagnitude <= 0.001f)
             return Vector2.right;

@@ -154,7 +154,7 @@ public class LightningChargeAbility : MonoBehaviour
         EnemyHealth bestTarget = null;
         // Squared distances avoid a square root; the search range is squared to match. Using <=
         // lets an enemy exactly at the range edge qualify.
-        float bestDistance = searchRange * searchRange;
+        float bestSqrDistance = searchRange * searchRange;
 
         foreach (EnemyHealth enemy in enemies)
         {
@@ -164,9 +164,9 @@ public class LightningChargeAbility : MonoBehaviour
             }
 
             float sqrDistance = ((Vector2)enemy.transform.position - searchPoint).sqrMagnitude;
-            if (sqrDistance <= bestDistance)
+            if (sqrDistance <= bestSqrDistance)
             {
-                bestDistance = sqrDistance;
+                bestSqrDistance = sqrDistance;
                 bestTarget = enemy;
             }
         }

@@ -299,10 +299,10 @@ public class PlayerGameOverMenu : MonoBehaviour
 
     private GameObject CreateUIObject(string name, Transform parent)
     {
-        GameObject gameObject = new GameObject(name);
-        gameObject.transform.SetParent(parent, false);
-        gameObject.AddComponent<RectTransform>();
-        return gameObject;
+        GameObject uiObject = new GameObject(name);
+        uiObject.transform.SetParent(parent, false);
+        uiObject.AddComponent<RectTransform>();
+        return uiObject;
     }
 
     private void CreateSpacer(Transform parent, float height)
